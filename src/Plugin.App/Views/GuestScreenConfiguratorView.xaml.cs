@@ -1,0 +1,9 @@
+namespace Plugin.App.Views;
+
+public partial class GuestScreenConfiguratorView
+{
+    public GuestScreenConfiguratorView()
+    {
+        InitializeComponent();
+    }
+}

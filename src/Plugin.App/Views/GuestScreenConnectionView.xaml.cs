@@ -1,0 +1,9 @@
+namespace Plugin.App.Views;
+
+public partial class GuestScreenConnectionView
+{
+    public GuestScreenConnectionView()
+    {
+        InitializeComponent();
+    }
+}
