@@ -7,7 +7,9 @@ public class StartTests
     [Fact]
     public void StartCreatesEveryPrecreatedClassAndDisposeEndsThem()
     {
-        using var run = new PluginRun(PluginRun.FullOrgStructure).Start();
+        using var run = new PluginRun(PluginRun.FullOrgStructure);
+        File.WriteAllText(run.ConfigPath, "{\"PluginEnabled\":true,\"AppSettings\":{\"Enabled\":true}}");
+        run.Start();
 
         Assert.Single(run.Host.Buttons);
         Assert.Equal(2, run.TakeLines().Count(x => (string)x["body"][0]["Method"] == "eq_update_context"));
@@ -15,6 +17,7 @@ public class StartTests
         Assert.Contains(run.TakeLines(), x => (string)x["what"] == "task_complete");
         run.HandTask("get_screens_info", "{}");
         Assert.Contains(run.TakeLines(), x => (string)x["what"] == "task_complete");
+        Assert.True(SpinWait.SpinUntil(() => run.Log().Contains("Не удалось получить последнюю версию приложения"), 15000));
 
         run.Plugin.Dispose();
 

@@ -67,6 +67,16 @@ public sealed class FlatterApplicationService : IFlatterApplicationService
 
     public void InstallApp(string installer, string version, string buildName)
     {
+        try
+        {
+            _process?.Kill();
+            _process?.WaitForExit();
+        }
+        catch (Exception ex) when (ex is InvalidOperationException or System.ComponentModel.Win32Exception)
+        {
+            // приложение уже завершилось
+        }
+
         if (Directory.Exists(_appFolder))
         {
             Directory.Delete(_appFolder, true);
