@@ -25,7 +25,7 @@ public class LaunchAppWorkerTests
         var configuration = new RemoteConfigurationService<GuestScreenConfig>(run.DataFolder);
         var config = configuration.Get();
         config.AppSettings = new AppSettings { Enabled = true, BuildName = "stable", UpdateSourceUrl = new Uri(releases).AbsoluteUri };
-        using var logger = new LoggerConfiguration().WriteTo.File(Path.Combine(run.DataFolder, "logs", "plugin.log")).CreateLogger();
+        using var logger = new LoggerConfiguration().MinimumLevel.Debug().WriteTo.File(Path.Combine(run.DataFolder, "logs", "plugin.log")).CreateLogger();
         using var worker = new LaunchAppWorker(configuration, new FlatterApplicationService(configuration, logger, run.DataFolder), logger);
 
         worker.Elapsed();
@@ -50,6 +50,10 @@ public class LaunchAppWorkerTests
         config.AppSettings.BuildName = "beta";
         worker.Elapsed();
         Assert.Equal("1.0.0\nbeta", Installed().Replace("\r", ""));
+
+        config.AppSettings.UpdateSourceUrl = "";
+        worker.Elapsed();
+        Assert.Contains("Не удалось получить последнюю версию приложения", run.Log());
     }
 
     /// <summary>Puts a version of a build into the update source: a console app that counts its launches.</summary>
