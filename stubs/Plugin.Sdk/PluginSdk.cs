@@ -43,7 +43,6 @@ namespace Plugin.Sdk.Models
     public class OrgStructureNode
     {
         public Guid Id { get; set; }
-        public string Name { get; set; }
     }
 }
 

@@ -98,7 +98,6 @@ namespace Resto.Front.Api.Data.Orders
         public string OriginName { get; set; }
         public DateTime OpenTime { get; set; }
         public DateTime? BillTime { get; set; }
-        public OrderStatus Status { get; set; }
         public Guid? ClientId { get; set; }
         public string GuestName { get; set; }
         public string LoyaltyTag { get; set; }
