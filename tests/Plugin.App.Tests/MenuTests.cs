@@ -1,3 +1,10 @@
+using System.Reactive;
+using Plugin.App.Models.Config;
+using Plugin.App.Wpf.ViewModels;
+using Plugin.Sdk.Services;
+using ReactiveUI;
+using Serilog;
+
 namespace Plugin.App.Tests;
 
 public class MenuTests
@@ -34,5 +41,31 @@ public class MenuTests
 
         Assert.Empty(run.TakeLines());
         Assert.Contains("ShowGuestScreenConnection", run.Log());
+    }
+
+    [Fact]
+    public void ConfiguratorLogsAConfigThatFailsToLoad()
+    {
+        using var run = new PluginRun();
+        File.WriteAllText(run.ConfigPath, "{ broken");
+        using var logger = new LoggerConfiguration().WriteTo.File(Path.Combine(run.DataFolder, "logs", "plugin.log")).CreateLogger();
+        var unhandled = new List<Exception>();
+        var handler = RxApp.DefaultExceptionHandler;
+        RxApp.DefaultExceptionHandler = Observer.Create<Exception>(unhandled.Add);
+        try
+        {
+            _ = new GuestScreenConfiguratorViewModel(logger, new RemoteConfigurationService<GuestScreenConfig>(run.DataFolder), new RoutingScreen());
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(run.DataFolder, "logs", "plugin.log")) && run.Log().Contains("JsonReaderException"), 5000));
+            Assert.Empty(unhandled);
+        }
+        finally
+        {
+            RxApp.DefaultExceptionHandler = handler;
+        }
+    }
+
+    private sealed class RoutingScreen : IScreen
+    {
+        public RoutingState Router { get; } = new();
     }
 }

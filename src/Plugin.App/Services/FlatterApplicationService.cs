@@ -51,7 +51,7 @@ public sealed class FlatterApplicationService : IFlatterApplicationService
 
     public string DownloadApp(string version)
     {
-        var installer = Path.Combine(_dataFolder, $"app-{version}.zip");
+        var installer = Path.Combine(_dataFolder, $"app-{Path.GetFileName(version)}.zip");
         try
         {
             using var client = new WebClient();

@@ -95,6 +95,7 @@ public class GuestScreenConfiguratorViewModel : ReactiveObject, IRoutableViewMod
 
         SaveConfigCommand.ThrownExceptions.Subscribe(WriteExceptionToLog).DisposeWith(_compositeDisposable);
         SaveDefaultCommand.ThrownExceptions.Subscribe(WriteExceptionToLog).DisposeWith(_compositeDisposable);
+        LoadCommand.ThrownExceptions.Subscribe(WriteExceptionToLog).DisposeWith(_compositeDisposable);
 
         LoadCommand
             .Execute()
