@@ -48,7 +48,7 @@ public class ModelsJsonTests
         Assert.Equal("12", (string)json["queue"]["inProgress"][0]["number"]);
         Assert.Equal(["id", "number", "orderSource", "guestName", "loyaltyTag", "statusChangedAt"],
             ((JObject)json["queue"]["ready"][0]).Properties().Select(x => x.Name));
-        Assert.Equal([inProgress.KitchenOrderId, ready.KitchenOrderId], queue.Queue.KithenOrderIds);
+        Assert.Equal([inProgress.KitchenOrderId, ready.KitchenOrderId], queue.Queue.KitchenOrderIds);
     }
 
     [Fact]

@@ -78,8 +78,7 @@ public sealed class EqContextPublisher : IEventsHandler
 
         if (terminalGroupId.HasValue)
         {
-            var honourId = terminalGroupId.Value;
-            _terminalService.BulkCreateTaskAsync(TargetComponentName, Filter(TerminalGroupSubscriptionKey, honourId),
+            _terminalService.BulkCreateTaskAsync(TargetComponentName, Filter(TerminalGroupSubscriptionKey, terminalGroupId.Value),
                 new List<TerminalTaskBody<object>> { body });
         }
         else
@@ -89,8 +88,7 @@ public sealed class EqContextPublisher : IEventsHandler
 
         if (restaurantId.HasValue)
         {
-            var restaurant = restaurantId.Value;
-            _terminalService.BulkCreateTaskAsync(TargetComponentName, Filter(RestaurantSubscriptionKey, restaurant),
+            _terminalService.BulkCreateTaskAsync(TargetComponentName, Filter(RestaurantSubscriptionKey, restaurantId.Value),
                 new List<TerminalTaskBody<object>> { body });
         }
         else
@@ -103,7 +101,7 @@ public sealed class EqContextPublisher : IEventsHandler
     {
         return current is { IsAvailable: true } && node is { Id: var id } && id != Guid.Empty
             ? id
-            : (Guid?)null;
+            : null;
     }
 
     private static TerminalFilter Filter(string key, Guid id)

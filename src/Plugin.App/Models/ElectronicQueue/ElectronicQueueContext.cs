@@ -37,7 +37,7 @@ public class ElectronicQueueState
     public List<QueueOrderItem> Ready { get; set; } = new();
 
     [JsonIgnore]
-    public Guid[] KithenOrderIds => InProgress?
+    public Guid[] KitchenOrderIds => InProgress?
         .Select(x => x.KitchenOrderId)
         .Concat(Ready?.Select(x => x.KitchenOrderId) ?? [])
         .ToArray();

@@ -135,9 +135,9 @@ public class GuestScreenConnectionViewModel : ReactiveObject, IRoutableViewModel
         {
             if (ValueExpires <= TimeSpan.Zero)
             {
-                var orgTerminalGroupIdFuck = ConnectionPayload.TryReadTerminalGroupId(_orgStructureContext);
+                var orgTerminalGroupId = ConnectionPayload.TryReadTerminalGroupId(_orgStructureContext);
 
-                if (orgTerminalGroupIdFuck == null)
+                if (orgTerminalGroupId == null)
                 {
                     Dispatcher.Invoke(() => {
                         QRCodeImage = null;
@@ -246,8 +246,8 @@ public class GuestScreenConnectionViewModel : ReactiveObject, IRoutableViewModel
     }
     private async Task<bool> TrySetPayload(string payloadKey, SetPayloadModel payload)
     {
-        var responce = await _payloadClient.SetInfoAsync(payloadKey, payload);
-        return responce is not null;
+        var response = await _payloadClient.SetInfoAsync(payloadKey, payload);
+        return response is not null;
     }
 
     private SetPayloadModel GeneratePayload(
