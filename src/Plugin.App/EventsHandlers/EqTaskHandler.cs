@@ -3,7 +3,9 @@ using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Extensions;
 using Plugin.Sdk.Interfaces;
 using Serilog;
+using TerminalService.Sdk.Enums;
 using TerminalService.Sdk.Interfaces;
+using TerminalService.Sdk.Models.Terminals;
 
 namespace Plugin.App.EventsHandlers;
 
@@ -36,14 +38,14 @@ public sealed class EqTaskHandler : IEventsHandler
         _terminalService.SubscribeTaskCreated<object>(UpdateEqContextMethod, OnUpdateContext);
     }
 
-    private void OnUpdateContext(TerminalService.Sdk.Models.Terminals.TerminalTask<object> task)
+    private void OnUpdateContext(TerminalTask<object> task)
     {
         try
         {
             _logger.Information("Контекст электронной очереди будет переотправлен, т.к. была получена задача {TaskName}", task.Method);
 
             _contextService.ForceNotify();
-            _terminalService.TaskCompleteAsync(task.Id, TerminalService.Sdk.Enums.TerminalTaskStatus.Completed, _contextService.DynamicContext);
+            _terminalService.TaskCompleteAsync(task.Id, TerminalTaskStatus.Completed, _contextService.DynamicContext);
         }
         catch (Exception ex)
         {
@@ -54,7 +56,7 @@ public sealed class EqTaskHandler : IEventsHandler
     private void SendTaskFailedWithLog(Guid taskId, string taskName, string errorMessage)
     {
         _logger.WithoutSentry().Error("task {TaskName}, error message: {Message}", taskName, errorMessage);
-        _terminalService.TaskCompleteAsync(taskId, TerminalService.Sdk.Enums.TerminalTaskStatus.Failed, errorMessage);
+        _terminalService.TaskCompleteAsync(taskId, TerminalTaskStatus.Failed, errorMessage);
     }
 
     /// <summary>

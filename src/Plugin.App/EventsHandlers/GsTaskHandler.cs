@@ -8,7 +8,9 @@ using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Services;
 using Resto.Front.Api;
 using Serilog;
+using TerminalService.Sdk.Enums;
 using TerminalService.Sdk.Interfaces;
+using TerminalService.Sdk.Models.Terminals;
 
 namespace Plugin.App.EventsHandlers;
 
@@ -52,7 +54,7 @@ public sealed class GsTaskHandler : IEventsHandler
         _terminalService.SubscribeTaskCreated<object>(TaskGetScreensInfo, OnGetScreensInfo);
     }
 
-    private void OnGetScreensInfo(TerminalService.Sdk.Models.Terminals.TerminalTask<object> task)
+    private void OnGetScreensInfo(TerminalTask<object> task)
     {
         try
         {
@@ -85,7 +87,7 @@ public sealed class GsTaskHandler : IEventsHandler
 
             _logger.Debug(sb.ToString());
 
-            _terminalService.TaskCompleteAsync(task.Id, TerminalService.Sdk.Enums.TerminalTaskStatus.Completed, result);
+            _terminalService.TaskCompleteAsync(task.Id, TerminalTaskStatus.Completed, result);
         }
         catch (Exception ex)
         {
@@ -104,7 +106,7 @@ public sealed class GsTaskHandler : IEventsHandler
         return "Дополнительный экран";
     }
 
-    private void OnAppSubscribe(TerminalService.Sdk.Models.Terminals.TerminalTask<AppSubscribePayload> task)
+    private void OnAppSubscribe(TerminalTask<AppSubscribePayload> task)
     {
         try
         {
@@ -145,7 +147,7 @@ public sealed class GsTaskHandler : IEventsHandler
             _configurationService.Save(settings);
 
             _logger.Debug("Контекст будет отправлен на терминал {Ids} т.к. была получена задача подписки", task.Payload.TerminalId);
-            _terminalService.TaskCompleteAsync(task.Id, TerminalService.Sdk.Enums.TerminalTaskStatus.Completed, _contextService.GuestScreenContext);
+            _terminalService.TaskCompleteAsync(task.Id, TerminalTaskStatus.Completed, _contextService.GuestScreenContext);
             _contextService.SendContext(task.Payload.TerminalId, task.Payload.ComponentKey);
 
         }
@@ -158,7 +160,7 @@ public sealed class GsTaskHandler : IEventsHandler
     private void SendTaskFailedWithLog(Guid taskId, string taskName, string errorMessage)
     {
         _logger.WithoutSentry().Error("task {TaskName}, error message: {Message}", taskName, errorMessage);
-        _terminalService.TaskCompleteAsync(taskId, TerminalService.Sdk.Enums.TerminalTaskStatus.Failed, errorMessage);
+        _terminalService.TaskCompleteAsync(taskId, TerminalTaskStatus.Failed, errorMessage);
     }
 
     /// <summary>
